@@ -319,7 +319,6 @@ namespace Effects
                 }
             };
             MeshRenderer renderer = cluster.AddComponent<MeshRenderer>();
-            // The check tests ShaderParticleAlpha, but the material is built from Shaders[9].
             if (!gfxData.ShaderParticleAlpha)
             {
                 Debug.LogError("Shader Particle Transparent Blend is missing from the GfxData bundle.\n");
@@ -327,7 +326,7 @@ namespace Effects
             else
             {
                 // Create a new material using the referenced shader
-                particleMaterial = new Material(gfxData.Shaders[9]);
+                particleMaterial = new Material(gfxData.ShaderParticleAlpha);
                 renderer.material = particleMaterial;
             }
 
