@@ -88,9 +88,16 @@ namespace UnityEngine {
             return behaviour && behaviour.gameObject.activeInHierarchy;
         }
 
+        /// <summary>
+        /// Calls a script's message; as in the engine, an exception is logged and the frame goes on.
+        /// </summary>
         private static void Call(MonoBehaviour behaviour, string method) {
             MethodInfo info = behaviour.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, Type.EmptyTypes, null);
-            info?.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, null, null);
+            try {
+                info?.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, null, null);
+            } catch (Exception exception) {
+                Debug.LogError(exception);
+            }
         }
 
         private static void DestroyNow(Object obj) {

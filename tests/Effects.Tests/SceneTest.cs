@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -29,6 +30,29 @@ namespace Effects.Tests {
             for (int frame = 0; frame < Math.Round(seconds * 60); frame++) {
                 Host.Frame(1f / 60);
             }
+        }
+
+        /// <summary>The vertices of the mesh on parent's child of that name.</summary>
+        protected static Vector3[] Vertices(Component parent, string child) {
+            return Host.Child(parent, child).GetComponent<MeshFilter>().mesh.vertices;
+        }
+
+        /// <summary>The width of each quad of four vertices.</summary>
+        protected static float[] QuadWidths(Vector3[] vertices) {
+            return Enumerable.Range(0, vertices.Length / 4).Select(i => vertices[4 * i + 2].x - vertices[4 * i].x).ToArray();
+        }
+
+        protected static void AssertNear(Vector3 expected, Vector3 actual) {
+            AssertNear(new[] { expected.x, expected.y, expected.z }, new[] { actual.x, actual.y, actual.z });
+        }
+
+        protected static void AssertNear(Color expected, Color actual) {
+            AssertNear(new[] { expected.r, expected.g, expected.b, expected.a }, new[] { actual.r, actual.g, actual.b, actual.a });
+        }
+
+        private static void AssertNear(float[] expected, float[] actual) {
+            Assert.True(expected.Zip(actual, (e, a) => Math.Abs(e - a)).All(d => d < 1e-4),
+                string.Format("expected ({0}), got ({1})", string.Join(", ", expected), string.Join(", ", actual)));
         }
     }
 }

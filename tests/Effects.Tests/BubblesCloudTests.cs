@@ -1,0 +1,69 @@
+using System.Linq;
+using Effects.Example;
+using UnityEngine;
+using Xunit;
+
+namespace Effects.Tests {
+    public class BubblesCloudTests : SceneTest {
+        private readonly GameObject bubble;
+        private readonly TextMesh text;
+        private readonly BoxCollider collider;
+
+        // One pooled bubble, shown with text: 1.2 units a second is the default bound speed, and
+        // the cloud starts at the 0.02 it grew on the frame the pool was built.
+        public BubblesCloudTests() {
+            SceneAssets.MainCamera();
+            SceneAssets.AddGfxData(BubblesKeeperTests.NoiseMap);
+            BubblesKeeper keeper = new GameObject("keeper").AddComponent<BubblesKeeper>();
+            Play(1f / 60);
+            bubble = keeper.Bubbles[0];
+            bubble.SetActive(true);
+            text = bubble.GetComponent<TextMesh>();
+            collider = Host.Child(bubble.transform, "__cloud").GetComponent<BoxCollider>();
+        }
+
+        [Fact]
+        public void RadiusMovesTowardTheTextWithoutOvershootingAndSquashesTheText() {
+            // "Hi there" is 8 cells of 0.275: extents (1.1, 0.1375), plus padding 0.11, so the
+            // target radius is (1.21, 0.2475); the collider adds padding 0.6 to the diameter.
+            text.text = "Hi there";
+            Play(12f / 60);
+            // x has grown twelve steps of 0.02 to 0.26; y has stopped on its target.
+            AssertNear(new Vector3(2 * 0.26f + 0.6f, 2 * 0.2475f + 0.6f, 0.25f), collider.size);
+            Assert.Equal((1 - (1.21f - 0.26f)) * 0.055f, text.characterSize, 1e-4);
+
+            text.color = new Color(1, 0, 0, 1);
+            Play(48f / 60);
+            // Sixty steps would reach 1.22: x stops on 1.21.
+            AssertNear(new Vector3(3.02f, 1.095f, 0.25f), collider.size);
+            Assert.Equal(0.055f, text.characterSize);
+            Assert.Equal(new Color(1, 0, 0, 1), bubble.GetComponent<Renderer>().material.color);
+            Assert.Equal("", Errors.ToString());
+        }
+
+        [Fact]
+        public void ParticlesAreSizedByWhereTheyFallInTheEllipse() {
+            text.text = "Hi there";
+            Play(2);
+            float[] widths = QuadWidths(Vertices(bubble.transform, "__cloud"));
+            // Order is by pixel: the corner (-1.55, -1.55) lies far outside the ellipse, the
+            // centre (0.05, 0.05) near its middle, where 0.811 grows to about 1.59 plus squeeze.
+            Assert.Equal(0, widths[0]);
+            Assert.InRange(widths[2], 1.58f - 0.1127f, 1.59f + 0.1127f);
+        }
+
+        [Fact]
+        public void CloudCollapsesAfterItsTextIsEmptyForASecond() {
+            // Empty text has a target of 0.0385, which steps of 0.02 leave at 0.04, within the
+            // bound precision: a collider 0.68 wide. Collapsed, the radius restarts from 0.
+            text.text = "Hi";
+            Play(1);
+            text.text = "";
+            Play(0.9f);
+            Assert.Equal(0.68f, collider.size.x, 1e-4);
+
+            float narrowest = Enumerable.Range(0, 20).Select(frame => { Play(1f / 60); return collider.size.x; }).Min();
+            Assert.Equal(0.64f, narrowest, 1e-4);
+        }
+    }
+}
