@@ -9,6 +9,7 @@ namespace Effects.Example {
     /// frame loop, then prints what the scripts computed.
     /// </summary>
     public static class Program {
+        /// <summary>Plays the scene and prints the figures; exits with 0.</summary>
         public static int Main() {
             Camera camera = SceneAssets.MainCamera();
             camera.transform.localPosition = new Vector3(0, 10, 0);
@@ -39,11 +40,11 @@ namespace Effects.Example {
                 Host.Frame(1f / 60);
                 if (frame == 1) {
                     outline.TextMeshText = "Outlined";
-                    outline.TextMeshColorSet(new Color(1, 0.8f, 0, 1), Color.black);
+                    outline.TextMeshColorSet(new Color32(255, 204, 0, 255), Color.black);
                 }
                 if (frame == 60) {
                     Host.SetField(background, "backgroundEnum", "Purple");
-                    bubble.BubbleUpdateSettings(Color.white, Color.black, new Color(1, 0.9f, 0.9f, 1), Color.black, 60, 0.1f, "A thought", new Texture2D(16, 16));
+                    bubble.BubbleUpdateSettings(Color.white, Color.black, new Color32(255, 230, 230, 255), Color.black, 60, 0.1f, "A thought", new Texture2D(16, 16));
                 }
                 if (pooled == null && keeper.Bubbles != null) {
                     pooled = keeper.Bubbles[0];
@@ -54,21 +55,29 @@ namespace Effects.Example {
 
             Material skyMaterial = sky.GetComponent<Renderer>().material;
             Console.WriteLine("BackgroundGradient: _ColorTop {0}, _Placement {1:F4}, _Alpha {2:F2}",
-                skyMaterial.GetColor("_ColorTop"), skyMaterial.GetFloat("_Placement"), skyMaterial.GetFloat("_Alpha"));
+                Format(skyMaterial.GetColor("_ColorTop")), skyMaterial.GetFloat("_Placement"), skyMaterial.GetFloat("_Alpha"));
 
             Vector3[] quads = Host.Child(bubble, "__cluster").GetComponent<MeshFilter>().mesh.vertices;
             int placed = Enumerable.Range(0, quads.Length / 4).Count(i => quads[4 * i + 2].x > quads[4 * i].x);
             Console.WriteLine("BubbleMessage: {0} particle quads placed, collider {1}, text \"{2}\"",
-                placed, bubble.GetComponent<BoxCollider>().size, Host.Child(bubble, "__text").GetComponent<TextMesh>().text);
+                placed, Format(bubble.GetComponent<BoxCollider>().size), Host.Child(bubble, "__text").GetComponent<TextMesh>().text);
 
             Console.WriteLine("BubblesKeeper: pool of {0}, active cloud's collider {1}, its text's characterSize {2:F4}",
-                keeper.Bubbles.Length, Host.Child(pooled.transform, "__cloud").GetComponent<BoxCollider>().size, pooled.GetComponent<TextMesh>().characterSize);
+                keeper.Bubbles.Length, Format(Host.Child(pooled.transform, "__cloud").GetComponent<BoxCollider>().size), pooled.GetComponent<TextMesh>().characterSize);
 
             TextMesh outlineText = Host.Child(label.transform, "__outline").GetComponent<TextMesh>();
-            Console.WriteLine("OutlineTextMesh: text \"{0}\", colour {1}, offsetZ {2:F3}", outlineText.text, outlineText.color, outlineText.offsetZ);
+            Console.WriteLine("OutlineTextMesh: text \"{0}\", colour {1}, offsetZ {2:F3}", outlineText.text, Format(outlineText.color), outlineText.offsetZ);
 
             Console.WriteLine("EffectsVersion: {0}", EffectsVersion.Version);
             return 0;
+        }
+
+        private static string Format(Vector3 v) {
+            return string.Format("({0:F3}, {1:F3}, {2:F3})", v.x, v.y, v.z);
+        }
+
+        private static string Format(Color c) {
+            return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", c.r, c.g, c.b, c.a);
         }
     }
 }

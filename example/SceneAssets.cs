@@ -74,8 +74,8 @@ namespace Effects.Example {
             Material[] presets = new Material[8];
             for (int i = 0; i < presets.Length; i++) {
                 presets[i] = new Material(Shader.Find("Effects/Gradient")) { name = "Preset " + i };
-                presets[i].SetColor("_ColorTop", new Color(i / 7f, 0.5f, 1 - i / 7f, 1));
-                presets[i].SetColor("_ColorBottom", new Color(1, 1 - i / 7f, i / 7f, 1));
+                presets[i].SetColor("_ColorTop", new Color32((byte)(i * 36), 128, (byte)(252 - i * 36), 255));
+                presets[i].SetColor("_ColorBottom", new Color32(255, (byte)(252 - i * 36), (byte)(i * 36), 255));
                 presets[i].SetFloat("_Contrast", 1 + i / 10f);
             }
             return presets;

@@ -32,13 +32,7 @@ namespace UnityEngine {
                     Call(behaviour, "Update");
                 }
             }
-            while (destroyQueue.Count > 0) {
-                Object[] queued = destroyQueue.ToArray();
-                destroyQueue.Clear();
-                foreach (Object obj in queued) {
-                    DestroyNow(obj);
-                }
-            }
+            CarryOutDestroys();
         }
 
         /// <summary>
@@ -49,7 +43,7 @@ namespace UnityEngine {
             foreach (GameObject gameObject in objects.ToArray()) {
                 DestroyNow(gameObject);
             }
-            destroyQueue.Clear();
+            CarryOutDestroys();
             Shader.globalFloats.Clear();
             Time.deltaTime = 0;
             Time.unscaledDeltaTime = 0;
@@ -81,6 +75,16 @@ namespace UnityEngine {
         internal static void QueueDestroy(Object obj) {
             if (obj) {
                 destroyQueue.Add(obj);
+            }
+        }
+
+        private static void CarryOutDestroys() {
+            while (destroyQueue.Count > 0) {
+                Object[] queued = destroyQueue.ToArray();
+                destroyQueue.Clear();
+                foreach (Object obj in queued) {
+                    DestroyNow(obj);
+                }
             }
         }
 

@@ -92,8 +92,6 @@ namespace UnityEngine {
         public override bool Equals(object other) { return other is Vector3 v && this == v; }
         /// <summary>A hash of the components.</summary>
         public override int GetHashCode() { return HashCode.Combine(x, y, z); }
-        /// <summary>The components, as (x, y, z).</summary>
-        public override string ToString() { return string.Format("({0:F3}, {1:F3}, {2:F3})", x, y, z); }
     }
 
     /// <summary>
@@ -167,8 +165,7 @@ namespace UnityEngine {
         /// <summary>Channels.</summary>
         public float r, g, b, a;
 
-        /// <summary>Creates a colour.</summary>
-        public Color(float r, float g, float b, float a) {
+        internal Color(float r, float g, float b, float a) {
             this.r = r;
             this.g = g;
             this.b = b;
@@ -197,8 +194,6 @@ namespace UnityEngine {
         public override bool Equals(object other) { return other is Color c && this == c; }
         /// <summary>A hash of the channels.</summary>
         public override int GetHashCode() { return HashCode.Combine(r, g, b, a); }
-        /// <summary>The channels, as RGBA(r, g, b, a).</summary>
-        public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
     }
 
     /// <summary>

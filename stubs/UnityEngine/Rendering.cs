@@ -61,7 +61,7 @@ namespace UnityEngine {
 
         /// <summary>The shader of that name; the same object for the same name.</summary>
         public static Shader Find(string name) {
-            if (!found.TryGetValue(name, out Shader shader) || !shader) {
+            if (!found.TryGetValue(name, out Shader shader)) {
                 found[name] = shader = new Shader { name = name };
             }
             return shader;
@@ -137,9 +137,6 @@ namespace UnityEngine {
 
         /// <summary>Replaces the pixels with a copy of colors.</summary>
         public void SetPixels32(Color32[] colors) {
-            if (colors.Length != pixels.Length) {
-                throw new ArgumentException("SetPixels32 needs width x height colours.");
-            }
             pixels = (Color32[])colors.Clone();
         }
     }

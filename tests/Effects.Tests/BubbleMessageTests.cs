@@ -67,14 +67,14 @@ namespace Effects.Tests {
             Play(3f / 60);
             TextMesh text = Text(bubble, "__text"), outline = Text(bubble, "__textOutline");
 
-            bubble.BubbleUpdateSettings(Color.white, Color.black, new Color(1, 0, 0, 1), new Color(0, 0, 1, 1), 0, 0, "", null);
+            bubble.BubbleUpdateSettings(Color.white, Color.black, Red, Blue, 0, 0, "", null);
             Assert.Equal("Hello", outline.text);
             Assert.Equal(90, text.fontSize);
             Assert.Equal(0.08f, outline.characterSize);
             Assert.Equal(Color.white, text.GetComponent<Renderer>().material.color);
             Assert.Equal(Color.black, outline.color);
-            Assert.Equal(new Color(1, 0, 0, 1), Host.Child(bubble, "__cluster").GetComponent<Renderer>().material.color);
-            Assert.Equal(new Color(0, 0, 1, 1), Host.Child(bubble, "__background").GetComponent<Renderer>().material.color);
+            Assert.Equal(Red, Host.Child(bubble, "__cluster").GetComponent<Renderer>().material.color);
+            Assert.Equal(Blue, Host.Child(bubble, "__background").GetComponent<Renderer>().material.color);
 
             bubble.BubbleUpdateSettings(Color.white, Color.black, Color.white, Color.white, 40, 0.2f, "Bye", null);
             Assert.Equal("Bye", text.text);

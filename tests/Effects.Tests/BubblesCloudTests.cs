@@ -32,12 +32,12 @@ namespace Effects.Tests {
             AssertNear(new Vector3(2 * 0.26f + 0.6f, 2 * 0.2475f + 0.6f, 0.25f), collider.size);
             Assert.Equal((1 - (1.21f - 0.26f)) * 0.055f, text.characterSize, 1e-4);
 
-            text.color = new Color(1, 0, 0, 1);
+            text.color = Red;
             Play(48f / 60);
             // Sixty steps would reach 1.22: x stops on 1.21.
             AssertNear(new Vector3(3.02f, 1.095f, 0.25f), collider.size);
             Assert.Equal(0.055f, text.characterSize);
-            Assert.Equal(new Color(1, 0, 0, 1), bubble.GetComponent<Renderer>().material.color);
+            Assert.Equal(Red, bubble.GetComponent<Renderer>().material.color);
             Assert.Equal("", Errors.ToString());
         }
 

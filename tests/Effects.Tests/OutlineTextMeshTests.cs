@@ -49,15 +49,15 @@ namespace Effects.Tests {
             OutlineTextMesh outline = label.gameObject.AddComponent<OutlineTextMesh>();
             Play(1f / 60);
             outline.TextMeshText = "New";
-            outline.TextMeshColorSet(new Color(1, 0, 0, 1), new Color(0, 0, 1, 1));
+            outline.TextMeshColorSet(Red, Blue);
             Assert.Equal("New", label.text);
             Assert.Equal("New", outline.TextMeshText);
-            Assert.Equal(new Color(1, 0, 0, 1), label.color);
+            Assert.Equal(Red, label.color);
 
             Play(1f / 60);
             Assert.Equal("New", Outline().text);
-            Assert.Equal(new Color(1, 0, 0, 1), label.GetComponent<Renderer>().material.color);
-            Assert.Equal(new Color(0, 0, 1, 1), Outline().GetComponent<Renderer>().material.color);
+            Assert.Equal(Red, label.GetComponent<Renderer>().material.color);
+            Assert.Equal(Blue, Outline().GetComponent<Renderer>().material.color);
         }
 
         [Fact]

@@ -14,6 +14,7 @@ namespace Effects.Tests {
     public abstract class SceneTest : IDisposable {
         private readonly TextWriter standardError = Console.Error;
         protected readonly StringWriter Errors = new StringWriter();
+        protected static readonly Color Red = new Color32(255, 0, 0, 255), Blue = new Color32(0, 0, 255, 255);
 
         protected SceneTest() {
             Host.Clear();
