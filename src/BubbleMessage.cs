@@ -480,12 +480,16 @@ namespace Effects
                 if (textureBuffer[i].r > 0 &&       // Color channel can be missinterpreted by many texture importers, only read "red" channel
                     textureBuffer[i].r >= particleCutoff)
                 {
-                    particlesIndex[particleCount] = i;
-                    // Pixel index i maps to a grid position centred on the map. With width 64, i =
-                    // 130 gives column 2 and row 2, so offset (-30, -30). The range is -32..31.
-                    particlesOffset[particleCount].x = (((float)i % textureWidth)) - halfWidth;
-                    particlesOffset[particleCount].y = ((i / textureWidth)) - halfWidth;
-                    particlesScale[particleCount] = textureBuffer[i].r / 255f;
+                    // Pixels past the allocation are only counted, for the error below.
+                    if (particleCount < particleAllocated)
+                    {
+                        particlesIndex[particleCount] = i;
+                        // Pixel index i maps to a grid position centred on the map. With width 64, i =
+                        // 130 gives column 2 and row 2, so offset (-30, -30). The range is -32..31.
+                        particlesOffset[particleCount].x = (((float)i % textureWidth)) - halfWidth;
+                        particlesOffset[particleCount].y = ((i / textureWidth)) - halfWidth;
+                        particlesScale[particleCount] = textureBuffer[i].r / 255f;
+                    }
                     particleCount++;
                 }
             }
@@ -523,6 +527,7 @@ namespace Effects
             if (particleAllocated < particleCount)
             {
                 Debug.LogErrorFormat("To few particles for map[{0}], allocate {1}.\n", mapID, particleCount);
+                particleCount = particleAllocated;
             }
         }
 
@@ -621,14 +626,19 @@ namespace Effects
         }
 
         /// <summary>
-        /// Meshes created with new are not destroyed together with their GameObjects, so they are
-        /// released here.
+        /// Meshes and materials created in code are not destroyed together with their
+        /// GameObjects, so they are released here.
         /// </summary>
         void OnDestroy()
         {
             Destroy(backgroundMesh);
             Destroy(clusterMesh);
             Destroy(imageMesh);
+            Destroy(backgroundMaterial);
+            Destroy(particleMaterial);
+            Destroy(textMaterial);
+            Destroy(outlineMaterial);
+            Destroy(imageMaterial);
         }
     }
 }

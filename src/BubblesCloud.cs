@@ -188,7 +188,8 @@ namespace Effects
                     // ellipse edge, 0 at a value of 2 or more. A value of 0.5 gives 1.5x.
                     float scaleReduced = localScale * Mathf.Max(1 - ellipse + 1, 0);
 
-                    localScale = scaleReduced < bubblesKeeper.ParticleCutoff ? 0 : scaleReduced + localSqueeze;
+                    // A collapsed cloud, of zero radius, shows no particles.
+                    localScale = scaleReduced < bubblesKeeper.ParticleCutoff || radius == Vector3.zero ? 0 : scaleReduced + localSqueeze;
 
                     // Simple trick to enchange scale
                     vertices[SetID].x = -0.5f * localScale + pos.x;
@@ -282,7 +283,8 @@ namespace Effects
                 newSizeMax.y = radiusBuffer.y;
             }
 
-            if (radiusChangedX | radiusChangedY)
+            // A collapsed cloud stays collapsed until its text returns.
+            if ((radiusChangedX | radiusChangedY) && (radius != Vector3.zero || bubbleMesh.text.Length > 0))
             {
                 float localTime = Time.deltaTime;
                 float boundSpeed = bubblesKeeper.BoundAnimationSpeed;

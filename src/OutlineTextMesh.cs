@@ -71,6 +71,7 @@ namespace Effects {
                 if (!originTextMesh) {
                     isViable = false;
                     Debug.LogErrorFormat("Missing origin TextMesh component, did you add one to \"{0}\"?\n", name);
+                    return;
                 }
             }
             // create outline TextMesh
@@ -97,17 +98,15 @@ namespace Effects {
             // init material
             if (!isOriginShaderGood) {
                 Renderer renderer = gameObject.GetComponent<Renderer>();
-                // If the renderer already uses shader 7, this branch is skipped and
-                // isOriginShaderGood stays false, so originMaterial is never set and the colour
-                // sync in Update stays off.
+                // A renderer already on shader 7 keeps its font, material and colour.
                 if (renderer.material.shader != gfxData.Shaders[7]) {
                     originTextMesh.font = gfxData.Fonts[0];
                     renderer.material = gfxData.Fonts[0].material;
                     renderer.material.shader = gfxData.Shaders[7];
-                    originMaterial = renderer.material;
                     originTextMesh.color = new Color32(26, 88, 151, 255);
-                    isOriginShaderGood = true;
                 }
+                originMaterial = renderer.material;
+                isOriginShaderGood = true;
             }
             if (!isOutlineShaderGood && outlineTextMesh.font != gfxData.Fonts[1]) {
                 outlineTextMesh.font = gfxData.Fonts[1];
@@ -214,8 +213,10 @@ namespace Effects {
                     // have already matched the origin.
                     outlineObject.SetActive(true);
                 }
-            } else {
+            } else if (!gfxData) {
                 ResourceGfxData();
+                // GfxData may start after this component; once found, the outline is set up as in Start.
+                if (gfxData) { OutlineInitialize(); }
             }
         }
     }

@@ -132,7 +132,8 @@ namespace Effects.Background
 				colorBottomLast = m.GetColor("_ColorBottom");
 				contrastLast = m.GetFloat("_Contrast");
 
-				Material property = null;
+				// A missing preset leaves the colours currently shown as the target.
+				Material property = m;
 
 				if(!backgroundMaterials[id])
 				{
@@ -260,6 +261,8 @@ namespace Effects.Background
 
 		private void BackgroundInit()
 		{
+			// Each attempt starts without the previous attempt's errors.
+			error = "";
 			// Only the direct parent is checked; a Camera further up the hierarchy is not found.
 			cameraTrueMain = transform.parent.gameObject.GetComponent<Camera>();
 			if(!cameraTrueMain)
@@ -342,9 +345,13 @@ namespace Effects.Background
 
 		private void OnDestroy()
 		{
-			// The mesh is created in code, so it is destroyed here; destroying the GameObject
-			// alone does not free it.
+			// The mesh and the renderer's material copy are created in code, so they are destroyed
+			// here; destroying the GameObject alone does not free them.
 			Destroy(quadMesh);
+			if(quadRenderer)
+			{
+				Destroy(quadRenderer.material);
+			}
 		}
 	}
 }

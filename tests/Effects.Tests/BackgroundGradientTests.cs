@@ -93,5 +93,16 @@ namespace Effects.Tests {
             Assert.Null(loose.GetComponent<MeshFilter>());
             Assert.Null(missing.GetComponent<MeshFilter>());
         }
+
+        [Fact]
+        public void BuildsOnTheFirstRetryThatFindsItsCamera() {
+            BackgroundGradient background = Sky(new GameObject("not a camera").transform);
+            Play(1f / 60);
+            background.transform.parent = camera.transform;
+            Errors.GetStringBuilder().Clear();
+            Play(1f / 60);
+            Assert.NotNull(background.GetComponent<MeshFilter>());
+            Assert.Equal("", Errors.ToString());
+        }
     }
 }

@@ -114,6 +114,15 @@ namespace Effects.Tests {
         }
 
         [Fact]
+        public void LogsAMapWithMoreParticlesThanAllocatedAndPlacesTheAllocatedOnes() {
+            BubbleMessage bubble = Bubble(thoughtMap);
+            Host.SetField(bubble, "particleAllocated", 2);
+            Play(3f / 60);
+            Assert.Equal(2, QuadWidths(Vertices(bubble, "__cluster")).Count(width => width > 0));
+            Assert.Equal("To few particles for map[0], allocate 3.", Errors.ToString().Trim());
+        }
+
+        [Fact]
         public void LogsWhenNoGfxDataComesWithinTenSeconds() {
             BubbleMessage bubble = new GameObject("bubble").AddComponent<BubbleMessage>();
             Play(9.9f);

@@ -1,4 +1,3 @@
-using System.Linq;
 using Effects.Example;
 using UnityEngine;
 using Xunit;
@@ -10,7 +9,7 @@ namespace Effects.Tests {
         private readonly BoxCollider collider;
 
         // One pooled bubble, shown with text: 1.2 units a second is the default bound speed, and
-        // the cloud starts at the 0.02 it grew on the frame the pool was built.
+        // the cloud starts collapsed, at 0, as the pool's text is empty.
         public BubblesCloudTests() {
             SceneAssets.MainCamera();
             SceneAssets.AddGfxData(BubblesKeeperTests.NoiseMap);
@@ -28,13 +27,13 @@ namespace Effects.Tests {
             // target radius is (1.21, 0.2475); the collider adds padding 0.6 to the diameter.
             text.text = "Hi there";
             Play(12f / 60);
-            // x has grown twelve steps of 0.02 to 0.26; y has stopped on its target.
-            AssertNear(new Vector3(2 * 0.26f + 0.6f, 2 * 0.2475f + 0.6f, 0.25f), collider.size);
-            Assert.Equal((1 - (1.21f - 0.26f)) * 0.055f, text.characterSize, 1e-4);
+            // Both axes have grown twelve steps of 0.02 to 0.24.
+            AssertNear(new Vector3(2 * 0.24f + 0.6f, 2 * 0.24f + 0.6f, 0.25f), collider.size);
+            Assert.Equal((1 - (1.21f - 0.24f)) * 0.055f, text.characterSize, 1e-4);
 
             text.color = Red;
-            Play(48f / 60);
-            // Sixty steps would reach 1.22: x stops on 1.21.
+            Play(49f / 60);
+            // Sixty-one steps would reach 1.22: x stops on 1.21, y on 0.2475.
             AssertNear(new Vector3(3.02f, 1.095f, 0.25f), collider.size);
             Assert.Equal(0.055f, text.characterSize);
             Assert.Equal(Red, bubble.GetComponent<Renderer>().material.color);
@@ -53,17 +52,24 @@ namespace Effects.Tests {
         }
 
         [Fact]
-        public void CloudCollapsesAfterItsTextIsEmptyForASecond() {
+        public void CloudCollapsesAfterItsTextIsEmptyForASecondUntilTheTextReturns() {
             // Empty text has a target of 0.0385, which steps of 0.02 leave at 0.04, within the
-            // bound precision: a collider 0.68 wide. Collapsed, the radius restarts from 0.
+            // bound precision: a collider 0.68 wide. Collapsed, the radius is 0 and no particle shows.
             text.text = "Hi";
             Play(1);
             text.text = "";
             Play(0.9f);
             Assert.Equal(0.68f, collider.size.x, 1e-4);
 
-            float narrowest = Enumerable.Range(0, 20).Select(frame => { Play(1f / 60); return collider.size.x; }).Min();
-            Assert.Equal(0.64f, narrowest, 1e-4);
+            Play(20f / 60);
+            Assert.Equal(0.6f, collider.size.x, 1e-4);
+            Assert.All(QuadWidths(Vertices(bubble.transform, "__cloud")), width => Assert.Equal(0, width));
+            Play(2);
+            Assert.Equal(0.6f, collider.size.x, 1e-4);
+
+            text.text = "Hi";
+            Play(1f / 60);
+            Assert.Equal(0.64f, collider.size.x, 1e-4);
         }
     }
 }

@@ -61,6 +61,29 @@ namespace Effects.Tests {
         }
 
         [Fact]
+        public void SetsUpOnceAGfxDataThatStartsLaterIsFound() {
+            gfxData.gameObject.SetActive(false);
+            label.gameObject.AddComponent<OutlineTextMesh>();
+            Play(1f / 60);
+            gfxData.gameObject.SetActive(true);
+            Play(0.2f);
+            Assert.True(Outline().gameObject.activeSelf);
+            Assert.Same(gfxData.Shaders[7], label.GetComponent<Renderer>().material.shader);
+            Assert.Equal("", Errors.ToString());
+        }
+
+        [Fact]
+        public void ColoursATextAlreadyOnTheTextShader() {
+            label.GetComponent<Renderer>().material = new Material(gfxData.Shaders[7]);
+            OutlineTextMesh outline = label.gameObject.AddComponent<OutlineTextMesh>();
+            Play(1f / 60);
+            outline.TextMeshColorSet(Red, Blue);
+            Play(1f / 60);
+            Assert.Equal(Red, label.GetComponent<Renderer>().material.color);
+            Assert.Equal("", Errors.ToString());
+        }
+
+        [Fact]
         public void LogsAnObjectWithoutTextMesh() {
             new GameObject("bare").AddComponent<OutlineTextMesh>();
             Play(1f / 60);
